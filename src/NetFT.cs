@@ -60,7 +60,7 @@ namespace LanmeRia
         public const string COMMUNICATION_RDT_ENABLED_INPUT = "comrdte";
         public const string COMMUNICATION_NETIC_ENABLED_INPUT = "comnetice";
         public const string COMMUNICATION_BUFFERSIZE_INPUT = "comrdtbsiz";
-        public const string COMMUNICATION_FIELDBUS_INPUT = "comnetice";
+        public const string COMMUNICATION_FIELDBUS_INPUT = "fieldbusenabled";
 
         //MonitorRelay.htm Names
         private const string MONITOR_RELAY_PAGE = "moncon.htm";
