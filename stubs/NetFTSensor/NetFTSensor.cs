@@ -106,7 +106,7 @@ namespace LanmeRia.Stubs
                 "comnetmsk", "255.0.0.0", "comnetgw", "127.0.0.254", "comnetdhcp", "0", "comeipe", "0",
                 "comdnte", "0", "comdntqce", "0", "comrdte", "1", "comrdtmsyn", "0", "comrdtmuid", "0",
                 "comrdtbsiz", "4", "comrdtrate", "1000", "comnetice", "0", "fieldbusenabled", "0",
-                "mfgdigrev", "C", "mfgdigsn", "DS1001", "mfgdighwa", "00:16:BD:00:10:01", "mfgdigver", "2.1.0",
+                "mfgdigrev", "C", "mfgdigsn", "DS1001", "mfgdighwa", "02:00:00:00:10:01", "mfgdigver", "2.1.0",
                 "mfganarev", "B", "mfganafw", "1.4", "mfganasn", "AS2002");
             m_configs = new List<Dictionary<string, string>>();
             string[] names = { "Default", "Light", "Spare" };
@@ -124,7 +124,7 @@ namespace LanmeRia.Stubs
             m_cals = new List<Dictionary<string, string>>();
             for (int c = 0; c < 2; c++)
             {
-                m_cals.Add(table("calsn", "FT100" + (c + 1), "calpn", c == 0 ? "SI-660-60" : "SI-130-10",
+                m_cals.Add(table("calsn", "FT100" + (c + 1), "calpn", c == 0 ? "CAL-A-660" : "CAL-B-130",
                     "calmtx", string.Join(";", Enumerable.Range(0, 36).Select(k => (k % 7 == 0 ? 2 + c : 0.25 * (c + 1)).ToString())),
                     "scalfu", c == 0 ? "N" : "lbf", "scaltu", c == 0 ? "N-m" : "lbf-in",
                     "calggn", c == 0 ? "1;1;1;2;2;2" : "3;3;3;4;4;4", "calgof", c == 0 ? "32768;32768;32768;32768;32768;32768" : "32000;32100;32200;32300;32400;32500",

@@ -127,14 +127,14 @@ namespace LanmeRia.Tests
         public void J03_Identity()
         {
             Assert.Equal("FT1001", nft.readSerialNumber());
-            Assert.Equal("SI-660-60", nft.readCalibrationType());
+            Assert.Equal("CAL-A-660", nft.readCalibrationType());
             Assert.Equal("2.1.0", nft.readFWRevision());
             Assert.Equal("C", nft.readDigitalHWRevision());
             Assert.Equal("DS1001", nft.readDigitalSerial());
             Assert.Equal("1.4", nft.readAnalogFWRevision());
             Assert.Equal("B", nft.readAnalogHWRevision());
             Assert.Equal("AS2002", nft.readAnalogueSerial());
-            Assert.Equal("00:16:BD:00:10:01", nft.readMAC());
+            Assert.Equal("02:00:00:00:10:01", nft.readMAC());
             Assert.Equal("cal user a0", nft.readUserDefined1());
             Assert.Equal("cal user b0", nft.readUserDefined2());
         }
@@ -390,8 +390,8 @@ namespace LanmeRia.Tests
         public void J15_Maintenance()
         {
             string mac = nft.readMAC();
-            nft.writeMACAddress("00:16:BD:00:AA:BB");
-            Assert.Equal("00:16:BD:00:AA:BB", nft.readMAC());
+            nft.writeMACAddress("02:00:00:00:AA:BB");
+            Assert.Equal("02:00:00:00:AA:BB", nft.readMAC());
 
             nft.writeIdentityCalMatrix();
             double[][] matrix = nft.readCalMatrix();
@@ -409,7 +409,7 @@ namespace LanmeRia.Tests
             nft.writeSubnetMask("255.255.255.128");
             nft.resetDigitalEEPROM();
             Assert.Equal("Default", nft.readConfigurationName());
-            Assert.Equal("00:16:BD:00:AA:BB", nft.readMAC());
+            Assert.Equal("02:00:00:00:AA:BB", nft.readMAC());
             Assert.Equal("255.255.255.128", nft.readSubnetMask());
             Assert.Equal(SensorFixture.SENSOR_IP, nft.readIPAddress());
             Assert.False(nft.readDHCPEnabled());
