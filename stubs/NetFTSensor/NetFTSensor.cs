@@ -364,7 +364,6 @@ namespace LanmeRia.Stubs
                     m_lastUser = user;
                     status = "302 Found";
                     extra = "Location: /" + page.Replace(".cgi", ".htm") + "\r\n";
-                    Console.WriteLine("GET " + requestLine[1] + " as " + user);
                 }
                 else if (page == "netftapi2.xml" || page == "netftcalapi.xml")
                 {
@@ -380,10 +379,7 @@ namespace LanmeRia.Stubs
                     status = "404 Not Found";
                 }
             }
-            if (!status.StartsWith("302"))
-            {
-                Console.WriteLine("GET " + requestLine[1] + ": " + status);
-            }
+            Console.WriteLine("GET " + requestLine[1] + ": " + status + (status.StartsWith("302") ? " as " + user : ""));
             byte[] content = Encoding.ASCII.GetBytes(body);
             byte[] header = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: " + type + "\r\nContent-Length: " +
                 content.Length + "\r\nConnection: close\r\n" + extra + "\r\n");
