@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -303,9 +304,7 @@ namespace LanmeRia
             // throws.
             for (int i = 0; i < NUM_TRANSFORM_ELEMENTS; i++)
             {
-                // float.ToString uses the current culture, so a comma decimal separator can end up
-                // in the query string.
-                uriString += "&" + CONFIG_TRANSFORMVALUES_PREFIX + i.ToString() + "=" + afTransformValues[i].ToString();
+                uriString += "&" + CONFIG_TRANSFORMVALUES_PREFIX + i.ToString() + "=" + afTransformValues[i].ToString(CultureInfo.InvariantCulture);
             }
             writeSensorCGIValue(uriString);
         }
@@ -366,6 +365,7 @@ namespace LanmeRia
                 NetFTRDTCommand.CommandMode.STOP,
                 0);
             cmdStopOutput.sendCommandToNetFT(udpcSendStop, m_ipaNetFT);
+            udpcSendStop.Close();
         }
 
         ///<summary>
@@ -399,14 +399,12 @@ namespace LanmeRia
 
         public NetFTRDTData readOneSample()
         {
-            UdpClient udpcReadSample;
-            udpcReadSample = new UdpClient();
+            using UdpClient udpcReadSample = new UdpClient();
             // The receive timeout is SAMPLE_WAIT (100 ms); if no reply arrives in that time, the
             // receive fails instead of blocking.
             udpcReadSample.Client.ReceiveTimeout = SAMPLE_WAIT;
 
-            // SLOW mode with a count of 1 asks for exactly one sample; this client is never closed
-            // here.
+            // SLOW mode with a count of 1 asks for exactly one sample; the client is closed on return.
             NetFTRDTCommand cmdOneSample = new NetFTRDTCommand(
                 NetFTRDTCommand.CommandMode.SLOW,
                 1);
@@ -700,7 +698,7 @@ namespace LanmeRia
             float[] results = new float[tshold.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = float.Parse(tshold[i]);
+                results[i] = float.Parse(tshold[i], CultureInfo.InvariantCulture);
             }
             return results;
         }
@@ -818,7 +816,7 @@ namespace LanmeRia
             float[] aflResults = new float[iNumElements];
             for (int i = 0; i < iNumElements; i++)
             {
-                aflResults[i] = float.Parse(astrElements[i]);
+                aflResults[i] = float.Parse(astrElements[i], CultureInfo.InvariantCulture);
             }
             return aflResults;
         }
@@ -845,10 +843,10 @@ namespace LanmeRia
             }
             // Element 0 is always written, so `a` must be non-empty, and it must hold at least
             // iNumElements values.
-            strURI += strInputPrefix + "0=" + a.GetValue(0).ToString();
+            strURI += strInputPrefix + "0=" + Convert.ToString(a.GetValue(0), CultureInfo.InvariantCulture);
             for (int i = 1; i < iNumElements; i++)
             {
-                strURI += "&" + strInputPrefix + i.ToString() + "=" + a.GetValue(i).ToString();
+                strURI += "&" + strInputPrefix + i.ToString() + "=" + Convert.ToString(a.GetValue(i), CultureInfo.InvariantCulture);
             }
             writeSensorCGIValue(strURI);
         }
@@ -990,7 +988,7 @@ namespace LanmeRia
             // elements 6*i through 6*i+5, so for example row 2 uses elements 12-17.
             double[][] results = new double[NUM_FT_AXES][];
 
-            XmlNode thisnode = getXmlNodeByTagName(CFGAPI, CAL_MTX);
+            XmlNode thisnode = getXmlNodeByTagName(CALAPI, CAL_MTX);
 
             string thisstring = thisnode.InnerText;
             string[] tshold = thisstring.Split(';');
@@ -1002,7 +1000,7 @@ namespace LanmeRia
                 int z = 0;
                 for (j = i * 6; j < (((i * 6) + 6)); j++)
                 {
-                    currentRow[z] = double.Parse(tshold[j]);
+                    currentRow[z] = double.Parse(tshold[j], CultureInfo.InvariantCulture);
                     z++;
                 }
                 results[i] = currentRow;
@@ -1338,8 +1336,10 @@ namespace LanmeRia
             // as a failure here.
             if (HttpStatusCode.OK != sensorResponse.StatusCode)
             {
+                string strStatus = sensorResponse.StatusCode.ToString();
+                sensorResponse.Close();
                 throw new Exception("Bad response to requesting " +
-                    strURL + ": " + sensorResponse.StatusCode.ToString());
+                    strURL + ": " + strStatus);
             }
             StreamReader srPageReader = new System.IO.StreamReader(sensorResponse.GetResponseStream(),
                 Encoding.ASCII);
@@ -1388,7 +1388,7 @@ namespace LanmeRia
         private void writeConfigurationValue(int iConfigIndex, string strInputName, string strValue)
         {
             writeSensorCGIValue(CONFIG_CGI + CONFIG_ACTIVECONFIG_INPUT + "=" + iConfigIndex.ToString() +
-                "&" + strInputName + "=" + strValue);
+                "&" + strInputName + "=" + Uri.EscapeDataString(strValue));
         }
 
         public void writeConfigurationName(int iConfigIndex, string strName)
@@ -1402,8 +1402,10 @@ namespace LanmeRia
             // Only 302 Found counts as success for a CGI write; any other status throws.
             if (HttpStatusCode.Found != sensorResponse.StatusCode)
             {
+                string strStatus = sensorResponse.StatusCode.ToString();
+                sensorResponse.Close();
                 throw (new Exception("Error setting CGI value.  Status = " +
-                    sensorResponse.StatusCode.ToString() +
+                    strStatus +
                     ", URI = " + strURISuffix + "."));
             }
             sensorResponse.GetResponseStream().Close();
@@ -1426,7 +1428,7 @@ namespace LanmeRia
             float[] results = new float[tshold.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = float.Parse(tshold[i]);
+                results[i] = float.Parse(tshold[i], CultureInfo.InvariantCulture);
             }
             return results;
 
@@ -1871,9 +1873,8 @@ namespace LanmeRia
 
             // Read response
             byte[] readResponse = new byte[16];
-            // A single Read may return fewer than 16 bytes; the parse below reads whatever the
-            // buffer holds, so any bytes not filled stay zero.
-            m_tcp.GetStream().Read(readResponse, 0, readResponse.Length);
+            // The reply may come in several segments, so all 16 bytes are read before the parse.
+            m_tcp.GetStream().ReadExactly(readResponse, 0, readResponse.Length);
 
             // Seven big-endian Int16 values are taken from bytes 2 through 15 of the response, and
             // bytes 0-1 are skipped; for example, value i comes from offset 2 + 2*i, so the last

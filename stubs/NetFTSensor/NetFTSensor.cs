@@ -237,7 +237,10 @@ namespace LanmeRia.Stubs
                         putShort(answer, 4 + 2 * i, reading[i]);
                     }
                 }
-                stream.Write(answer, 0, answer.Length);
+                // the answer comes in two segments, as TCP may deliver it
+                stream.Write(answer, 0, 4);
+                Thread.Sleep(20);
+                stream.Write(answer, 4, answer.Length - 4);
                 Console.WriteLine("TCP read, flags " + (request[19] & 3));
             }
         }
@@ -411,7 +414,6 @@ namespace LanmeRia.Stubs
             values["scfgtdu"] = DISTANCE_UNITS[int.Parse(config["cfgtdu"]) - 1];
             values["scfgtau"] = ANGLE_UNITS[int.Parse(config["cfgtau"]) - 1];
             values["cfgcalsn"] = selectedCal()["calsn"];
-            values["calmtx"] = selectedCal()["calmtx"];
             values["runstat"] = "0x" + m_status.ToString("X8");
             return values;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -54,6 +55,7 @@ namespace LanmeRia.Tests
 
             // a prefix that does not end in '?' takes an '&' before the first input
             writeInputArray("config.cgi?cfgid=0", "cfgtfx", new float[] { 1.5f, 0, 0, 0, 0, 90 }, NUM_TRANSFORM_ELEMENTS);
+            Assert.Equal("1.5", readTextBoxValue("config.htm", "cfgtfx0"));
             Assert.Equal(new[] { 1.5f, 0, 0, 0, 0, 90 }, readFloatTextBoxVector("config.htm", "cfgtfx", NUM_TRANSFORM_ELEMENTS));
             writeInputArray("setting.cgi?", "setbias", new short[] { 7, 8, 9, 10, 11, -12 }, 6);
             Assert.Equal(new[] { 7, 8, 9, 10, 11, -12 }, readInt32TextBoxVector("setting.htm", "setbias", 6));
@@ -98,6 +100,8 @@ namespace LanmeRia.Tests
         {
             m_fixture = fixture;
             nft = fixture.NetFT;
+            // a caller's culture may write decimals with a comma
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         }
 
         [Fact]
@@ -204,6 +208,7 @@ namespace LanmeRia.Tests
                 Assert.Equal(6, nft.readTorqueUnitsIndex());
                 Assert.Equal("kN-m", nft.readTorqueUnits());
                 Assert.Equal(new[] { 1.5f, 0, 0, 0, 0, 90 }, nft.readTransformValues());
+                Assert.Equal("1.5;0;0;0;0;90", nft.readXMLNodeValue("cfgAPI", "cfgtfx"));
                 Assert.Equal(5, nft.readTransformDistanceUnitsIndex());
                 Assert.Equal("m", nft.readTransformDistanceUnits());
                 Assert.Equal(2, nft.readTransformAngleUnitsIndex());
