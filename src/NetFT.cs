@@ -162,10 +162,10 @@ namespace LanmeRia
                     // The sensor needs time between the two back-to-back requests, so the pause
                     // runs before every attempt, including the first.
                     System.Threading.Thread.Sleep(200); // Uhg.. But it takes time for the FT to receive both requests..
-                    string CFGAPI = "http://"+m_ipaNetFT+"/"+NETFTCFGAPI;
-                    string CALAPI = "http://" + m_ipaNetFT + "/" + NETFTCALAPI;
-                    cfgAPI.Load(new StringReader(readWebPageText(CFGAPI)));
-                    calAPI.Load(new StringReader(readWebPageText(CALAPI)));
+                    string strCfgURL = "http://"+m_ipaNetFT+"/"+NETFTCFGAPI;
+                    string strCalURL = "http://" + m_ipaNetFT + "/" + NETFTCALAPI;
+                    cfgAPI.Load(new StringReader(readWebPageText(strCfgURL)));
+                    calAPI.Load(new StringReader(readWebPageText(strCalURL)));
                     // The cache is marked fresh only after both documents load, so if the second
                     // load fails, the next call fetches both again.
                     outDatedCache = false;
@@ -693,12 +693,12 @@ namespace LanmeRia
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, CFG_TFX);
             string thisstring = thisnode.InnerText;
-            string[] tshold = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
 
-            float[] results = new float[tshold.Length];
+            float[] results = new float[astrValues.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = float.Parse(tshold[i], CultureInfo.InvariantCulture);
+                results[i] = float.Parse(astrValues[i], CultureInfo.InvariantCulture);
             }
             return results;
         }
@@ -786,12 +786,12 @@ namespace LanmeRia
             // chain is walked a second time from its start to fill it; an empty select box gives
             // an empty array.
             Match matchOption = regOptions.Match(matchSelectBox.Value);
-            Match iTemp = matchOption;
+            Match matchTemp = matchOption;
             int iCount = 0;
-            while (iTemp.Success)
+            while (matchTemp.Success)
             {
                 iCount++;
-                iTemp = iTemp.NextMatch();
+                matchTemp = matchTemp.NextMatch();
             }
             string[] results = new string[iCount];
             for (iCount = 0; iCount < results.Length; iCount++)
@@ -882,12 +882,12 @@ namespace LanmeRia
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MCE);
             string thisstring = thisnode.InnerText;
-            string[] array1 = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
 
-            int[] results = new int[array1.Length];
+            int[] results = new int[astrValues.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = int.Parse(array1[i]);
+                results[i] = int.Parse(astrValues[i]);
             }
             return results;
         }//getMonitorConditionsEnabled()
@@ -900,12 +900,12 @@ namespace LanmeRia
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MCX);
             string thisstring = thisnode.InnerText;
-            string[] array1 = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
 
-            int[] results = new int[array1.Length];
+            int[] results = new int[astrValues.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = int.Parse(array1[i]);
+                results[i] = int.Parse(astrValues[i]);
             }
             return results;
         }//getMonitorConditionsAxis()
@@ -918,12 +918,12 @@ namespace LanmeRia
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MCC);
             string thisstring = thisnode.InnerText;
-            string[] array1 = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
 
-            int[] results = new int[array1.Length];
+            int[] results = new int[astrValues.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = int.Parse(array1[i]);
+                results[i] = int.Parse(astrValues[i]);
             }
             return results;
         }//getMonitorConditionsComp()
@@ -936,12 +936,12 @@ namespace LanmeRia
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MCV);
             string thisstring = thisnode.InnerText;
-            string[] array1 = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
 
-            int[] results = new int[array1.Length];
+            int[] results = new int[astrValues.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = int.Parse(array1[i]);
+                results[i] = int.Parse(astrValues[i]);
             }
             return results;
         }//getMonitorConditionsValue()
@@ -991,7 +991,7 @@ namespace LanmeRia
             XmlNode thisnode = getXmlNodeByTagName(CALAPI, CAL_MTX);
 
             string thisstring = thisnode.InnerText;
-            string[] tshold = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
             int j;
             for (int i = 0; i < NUM_FT_AXES; i++)
             {
@@ -1000,7 +1000,7 @@ namespace LanmeRia
                 int z = 0;
                 for (j = i * 6; j < (((i * 6) + 6)); j++)
                 {
-                    currentRow[z] = double.Parse(tshold[j], CultureInfo.InvariantCulture);
+                    currentRow[z] = double.Parse(astrValues[j], CultureInfo.InvariantCulture);
                     z++;
                 }
                 results[i] = currentRow;
@@ -1423,12 +1423,12 @@ namespace LanmeRia
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, CFG_MR);
             string thisstring = thisnode.InnerText;
-            string[] tshold = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
 
-            float[] results = new float[tshold.Length];
+            float[] results = new float[astrValues.Length];
             for (int i = 0; i < results.Length; i++)
             {
-                results[i] = float.Parse(tshold[i], CultureInfo.InvariantCulture);
+                results[i] = float.Parse(astrValues[i], CultureInfo.InvariantCulture);
             }
             return results;
 
@@ -1441,7 +1441,7 @@ namespace LanmeRia
             writeSensorCGIValue(USER_CGI + strInputName + "=" + strValue);
         }
 
-        private void writeMonnConnSettingVal(string strInputName, string strValue)
+        private void writeMonitorRelaySettingValue(string strInputName, string strValue)
         {
             writeSensorCGIValue(MONITOR_RELAY_CGI + strInputName + "=" + strValue);
         }
@@ -1513,7 +1513,7 @@ namespace LanmeRia
         public void writeMonitorConditions(string val)
         {
 
-            writeMonnConnSettingVal(USER_MONITORENABLE_RADIO, val);
+            writeMonitorRelaySettingValue(USER_MONITORENABLE_RADIO, val);
         }
 
 		///<summary>
@@ -1646,13 +1646,13 @@ namespace LanmeRia
 
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, SET_BIAS);
             string thisstring = thisnode.InnerText;
-            string[] tshold = thisstring.Split(';');
+            string[] astrValues = thisstring.Split(';');
 
-            short[] results = new short[tshold.Length];
+            short[] results = new short[astrValues.Length];
             for (int i = 0; i < results.Length; i++)
             {
                 // Each bias value must fit in an Int16, or the parse throws OverflowException.
-                results[i] = short.Parse(tshold[i]);
+                results[i] = short.Parse(astrValues[i]);
             }
             return results;
 
