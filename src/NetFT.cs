@@ -23,7 +23,7 @@ namespace LanmeRia
         public const int NUM_FT_AXES = 6;
         public const int NUM_STRAIN_GAUGES = 6;
 		// The command is always 8 bytes long in this documentation:
-		private const int RDT_COMMAND_LENGTH = 8;
+		internal const int RDT_COMMAND_LENGTH = 8;
         private const int SAMPLE_WAIT = 100;
         public const int NUM_TRANSFORM_ELEMENTS = 6;
 
@@ -998,7 +998,7 @@ namespace LanmeRia
                 
                 double[] currentRow = new double[NUM_STRAIN_GAUGES];
                 int z = 0;
-                for (j = i * 6; j < (((i * 6) + 6)); j++)
+                for (j = i * NUM_STRAIN_GAUGES; j < (i * NUM_STRAIN_GAUGES) + NUM_STRAIN_GAUGES; j++)
                 {
                     currentRow[z] = double.Parse(astrValues[j], CultureInfo.InvariantCulture);
                     z++;
@@ -1668,7 +1668,7 @@ namespace LanmeRia
         {
             // Exactly six values are sent; a shorter array throws, and any values beyond six are
             // ignored.
-            writeInputArray(USER_CGI, USER_BIAS_INPUT_PREFIX, aiNewVector, 6);
+            writeInputArray(USER_CGI, USER_BIAS_INPUT_PREFIX, aiNewVector, NUM_FT_AXES);
         }
 
         protected string getCheckedRadioButtonValue(string strPageText, string strRadioButtonName)

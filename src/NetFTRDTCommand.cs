@@ -40,7 +40,7 @@ namespace LanmeRia
         ///</summary>
         public void sendCommandToNetFT(UdpClient client, IPAddress ip)
         {
-            byte[] abRequest = new byte[8];
+            byte[] abRequest = new byte[NetFT.RDT_COMMAND_LENGTH];
             BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)RDT_HEADER)).CopyTo(abRequest, 0);
             BitConverter.GetBytes(IPAddress.HostToNetworkOrder((short)m_cmMode)).CopyTo(abRequest, 2);
             BitConverter.GetBytes(IPAddress.HostToNetworkOrder((int)m_uiCount)).CopyTo(abRequest, 4);
