@@ -197,14 +197,12 @@ namespace LanmeRia
                         XmlNodeList nodelist = cfgAPI.GetElementsByTagName(tagName);
                         // Only the first element with the tag is used; any later duplicates are
                         // ignored.
-                        XmlNode node = nodelist[0];
-                        return node;
+                        return nodelist[0];
                     }
                 case (CALAPI):
                     {
                         XmlNodeList nodelist = calAPI.GetElementsByTagName(tagName);
-                        XmlNode node = nodelist[0];
-                        return node;
+                        return nodelist[0];
 
                     }
                 default:
@@ -215,8 +213,7 @@ namespace LanmeRia
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, COM_RDTBSIZ);
             // The text must be a plain integer, or int.Parse throws.
-            int result = int.Parse(thisnode.InnerText);
-            return result;
+            return int.Parse(thisnode.InnerText);
         }
 
         public void writeBufferedSize(int iNewBufferSize)
@@ -374,8 +371,7 @@ namespace LanmeRia
 
         public NetFTRDTData readStreamingSample(UdpClient udpcReadData)
         {
-            NetFTRDTData nftData = NetFTRDTData.receive(udpcReadData);
-            return nftData;
+            return NetFTRDTData.receive(udpcReadData);
         }
 
         ///<summary>
@@ -384,8 +380,7 @@ namespace LanmeRia
 
         public NetFTRDTData[] readBufferedSamples(UdpClient udpcReadBufferedData)
         {
-            NetFTRDTData[] nftRdtDataBuffered = NetFTRDTData.receiveBuffered(udpcReadBufferedData);
-            return nftRdtDataBuffered;
+            return NetFTRDTData.receiveBuffered(udpcReadBufferedData);
         }
 
         ///<summary>
@@ -518,8 +513,7 @@ namespace LanmeRia
         public string readFWRevision()
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MFG_DIGVER);
-            string result = thisnode.InnerText;
-            return result;
+            return thisnode.InnerText;
         }
 
 
@@ -530,8 +524,7 @@ namespace LanmeRia
         public string readDigitalHWRevision()
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MFG_DIGREV);
-            string result = thisnode.InnerText;
-            return result;
+            return thisnode.InnerText;
         }
 
         protected string getWebTableValue(string strPageText, string strValueName)
@@ -568,22 +561,19 @@ namespace LanmeRia
         public string readAnalogFWRevision()
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MFG_ANAFW);
-            string result = thisnode.InnerText;
-            return result;
+            return thisnode.InnerText;
         }
 
         public string readAnalogHWRevision()
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MFG_ANAREV);
-            string result = thisnode.InnerText;
-            return result;
+            return thisnode.InnerText;
         }
 
         public string readAnalogueSerial()
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MFG_ANASN);
-            string result = thisnode.InnerText;
-            return result;
+            return thisnode.InnerText;
         }
 
         /// <summary>
@@ -597,8 +587,7 @@ namespace LanmeRia
         public string readMAC()
         {
             XmlNode thisnode = getXmlNodeByTagName(CFGAPI, MFG_DIGHWA);
-            string result = thisnode.InnerText;
-            return result;
+            return thisnode.InnerText;
 
         }
 
@@ -1380,9 +1369,7 @@ namespace LanmeRia
             }
             NetFTWebRequest.Timeout = http_timeout;
             NetFTWebRequest.KeepAlive = false;
-            HttpWebResponse NetFTWebResponse = (HttpWebResponse)
-                NetFTWebRequest.GetResponse();
-            return NetFTWebResponse;
+            return (HttpWebResponse)NetFTWebRequest.GetResponse();
         }
 
         private void writeConfigurationValue(int iConfigIndex, string strInputName, string strValue)
@@ -1505,9 +1492,7 @@ namespace LanmeRia
         /// </summary>
         public void resetRelayLatch()
         {
-            string url;
-            url = "rundata.cgi?cmd=mcreset";
-            writeSensorCGIValue(url);
+            writeSensorCGIValue("rundata.cgi?cmd=mcreset");
            
         }
         public void writeMonitorConditions(string val)
